@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace uLipSync
+{
+public class uLipSyncExpressionVRM : uLipSyncBlendShape
+{
+}
+
+}
