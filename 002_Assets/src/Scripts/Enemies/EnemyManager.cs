@@ -60,7 +60,7 @@ public class EnemyManager : MonoBehaviour
     {
         foreach (Transform enemy in transform)
         {
-            enemy.Translate(new Vector3(0, -dropDistance, 0));
+            enemy.Translate(new Vector3(0, -dropDistance, 0), Space.World);
         }
     }
 

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using PlayerHost;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    /// <summary>Runs a scene the way the host does, with frames stepped in game time.</summary>
+    public sealed class Sim : IDisposable
+    {
+        public readonly List<string> Logs = new List<string>();
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "robotpet-tests-" + Guid.NewGuid().ToString("N"));
+        const float Frame = 1f / 60f;
+
+        public Sim(Action<Sim> prefs = null)
+        {
+            Engine.Reset();
+            Microphone.sourceFile = null;
+            Application.SetDataFolders(Folder, Path.Combine(Folder, "Data"));
+            Application.logMessageReceived += OnLog;
+            UnityEngine.Random.InitState(7);
+            prefs?.Invoke(this);
+            Scenes.Register();
+        }
+
+        void OnLog(string text, string stack, LogType type)
+        {
+            lock (Logs) Logs.Add(type == LogType.Log ? text : type + ": " + text);
+        }
+
+        public Sim Load(string scene) { Engine.LoadScene(scene); return this; }
+
+        public void Run(float seconds)
+        {
+            for (float t = 0; t < seconds; t += Frame) Engine.Step(Frame);
+        }
+
+        /// <summary>Steps frames until the condition holds; network replies come in real time, so frames wait a little.</summary>
+        public bool RunUntil(Func<bool> done, float maxSeconds = 10f)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > maxSeconds) return false;
+                Engine.Step(Frame);
+                Thread.Sleep(1);
+            }
+            return true;
+        }
+
+        public void Tap(KeyCode key)
+        {
+            Engine.Press(key);
+            Engine.Step(Frame);
+            Engine.Release(key);
+            Engine.Step(Frame);
+        }
+
+        public void Hold(KeyCode key, float seconds)
+        {
+            Engine.Press(key);
+            Run(seconds);
+            Engine.Release(key);
+            Engine.Step(Frame);
+        }
+
+        public T Get<T>() => Engine.All<T>().First();
+        public T Get<T>(string name) where T : Component => Engine.All<T>().First(c => c.name == name);
+        public bool Logged(string part) { lock (Logs) return Logs.Any(l => l.Contains(part)); }
+        public int Count(string part) { lock (Logs) return Logs.Count(l => l.Contains(part)); }
+
+        public void Dispose()
+        {
+            Application.logMessageReceived -= OnLog;
+            Engine.Reset();
+            try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+}
