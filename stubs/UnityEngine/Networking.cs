@@ -266,7 +266,8 @@ namespace UnityEngine.Networking
 
         public void Dispose()
         {
-            if (sent && !done) { aborted = true; abort?.Cancel(); }
+            if (sent && !done) { aborted = true; abort.Cancel(); }
+            else abort?.Dispose();
         }
     }
 
@@ -295,7 +296,7 @@ namespace UnityEngine.Networking
         byte[] received = new byte[0];
         internal DownloadHandler() { }
         // Called on the request's task before the request reports done.
-        internal virtual void Receive(byte[] body) => received = body ?? new byte[0];
+        internal void Receive(byte[] body) => received = body ?? new byte[0];
         public byte[] data => received;
         public string text => received.Length == 0 ? "" : Encoding.UTF8.GetString(received);
     }
