@@ -103,13 +103,13 @@ namespace PlayerHost
             while (clock.Elapsed.TotalSeconds < end) Frame();
         }
 
-        // One frame of real time, about 1/60 s.
+        // One frame of real time, about 1/60 s (a slow frame counts at most 1/3 s, as Unity's maximum delta time).
         static void Frame()
         {
             double wait = lastFrame + 1.0 / 60 - clock.Elapsed.TotalSeconds;
             if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             double now = clock.Elapsed.TotalSeconds;
-            Engine.Step((float)Math.Clamp(now - lastFrame, 0.001, 0.1));
+            Engine.Step((float)Math.Clamp(now - lastFrame, 0.001, 1.0 / 3));
             lastFrame = now;
         }
 
