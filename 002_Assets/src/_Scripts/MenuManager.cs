@@ -326,6 +326,8 @@ public class MenuManager : MonoBehaviour
         CloseAllMenusAndPanels();
 
         PlayerPrefs.DeleteAll();
+        StatsManager.Instance.ClearAllStatsPlayerPrefs();
+        AchievementManager.Instance.ClearAllAchievementPlayerPrefs();
         PlayerPrefs.Save();
         Debug.Log("All PlayerPrefs have been deleted.");
 
@@ -344,6 +346,8 @@ public class MenuManager : MonoBehaviour
         lastKnownCapacity = capacity;
 
         lastKnownPluggedInState = isPluggedIn;
+
+        StatsManager.Instance.UpdateBatteryLevel(capacity);
     }
 
     public void UIGetBatteryStatusManual()
