@@ -91,6 +91,9 @@ namespace UnityEngine
         internal override void EngineEnabled() => enabledAt = Time.time;
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
+        /// <summary>The bool parameters set so far, in name order (the host's screen).</summary>
+        public IEnumerable<(string name, bool value)> BoolParameters =>
+            parameters.Where(p => p.Value is bool).OrderBy(p => p.Key, System.StringComparer.Ordinal).Select(p => (p.Key, (bool)p.Value));
         public void SetTrigger(string name) => parameters[name] = true;
         public void ResetTrigger(string name) => parameters.Remove(name);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

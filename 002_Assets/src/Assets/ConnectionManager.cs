@@ -4,7 +4,7 @@ using System.Net.Sockets;
 public class WavUploader : MonoBehaviour
 {
     public TextToSpeech textToSpeech;
-    private string serverURL = "http://10.53.26.211:5000/upload_audio"; // Změňte na správnou adresu
+    [SerializeField] private string serverURL = "http://10.53.26.211:5000/upload_audio"; // Změňte na správnou adresu
 
     public System.Collections.IEnumerator UploadWavData(byte[] wavData)
     {
