@@ -3,7 +3,8 @@
 //   A | D | W | S | Space | Return   tap that key for a frame
 //   hold KEY SECONDS                 hold a key
 //   wait SECONDS                     let the scene run
-//   screen                           print the active UI (the renderer stand-in)
+//   screen                           print the active UI, the face's blend shapes and mesh textures
+//                                    (the renderer stand-in)
 //   quit                             end (so does the end of input)
 using System;
 using System.Collections.Concurrent;
@@ -129,6 +130,7 @@ namespace PlayerHost
                     Text t => $"text \"{t.text}\"",
                     Slider s => $"slider {s.value:0.#}",
                     RawImage r => $"image {(r.texture == null ? "(none)" : r.texture.name)}",
+                    MeshRenderer r => $"texture {(r.material.mainTexture == null ? "(none)" : r.material.mainTexture.name)}",
                     SkinnedMeshRenderer m => $"blend shapes [{string.Join(", ", Enumerable.Range(0, m.sharedMesh.blendShapeCount).Select(i => m.GetBlendShapeWeight(i).ToString("0", CultureInfo.InvariantCulture)))}]",
                     _ => null,
                 };

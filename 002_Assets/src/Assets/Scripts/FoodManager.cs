@@ -36,6 +36,11 @@ public class FoodManager : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        FoodConector.SendFoodForBar -= AddFoodForAnimal;
+    }
+
     private void AddFoodForAnimal()
     {
         IncreaseHungerAmount(10);
