@@ -347,7 +347,7 @@ namespace UnityEngine
             if (src is Behaviour sb) ((Behaviour)dst).enabledValue = sb.enabledValue;
             for (var type = src.GetType(); type != null && !engineBases.Contains(type); type = type.BaseType)
                 foreach (var f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.Attributes & (FieldAttributes.NotSerialized | FieldAttributes.InitOnly)) == 0) f.SetValue(dst, CopyValue(f.GetValue(src), map));
+                    if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)) f.SetValue(dst, CopyValue(f.GetValue(src), map));
         }
 
         static object CopyValue(object v, Dictionary<object, object> map)
