@@ -7,7 +7,7 @@ using Newtonsoft.Json;
 
 public class FoodConector : MonoBehaviour
 {
-    private string serverURL = "http://10.53.26.211:5000/analyze_image";
+    [SerializeField] private string serverURL = "http://10.53.26.211:5000/analyze_image";
     private string imagesFolderPath;
     private bool isCooldownActive = false; // Cooldown flag
     private float cooldownDuration = 3600f;  // 1 hour in seconds
