@@ -95,6 +95,7 @@ public static class RobotServer
             if (file == null) return Results.BadRequest(new { error = "no file part 'file'" });
             byte[] wav = await ReadAll(file);
             Console.WriteLine($"upload_audio: {wav.Length} bytes, hunger={form["hunger"]}");
+            await Task.Delay(1000); // as the robot's AI, it takes a moment to listen and answer
             return Results.Bytes(wav, "audio/wav");
         });
         ai.MapPost("/analyze_image", async (HttpRequest req) =>
