@@ -347,7 +347,7 @@ public class MenuManager : MonoBehaviour
 
         lastKnownPluggedInState = isPluggedIn;
 
-        StatsManager.Instance.UpdateBatteryLevel(capacity);
+        StatsManager.Instance?.UpdateBatteryLevel(capacity);
     }
 
     public void UIGetBatteryStatusManual()
