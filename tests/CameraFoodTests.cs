@@ -12,7 +12,7 @@ namespace Tests
     {
         public void Dispose() => Server.Stop();
 
-        static Sim Main(float seconds)
+        static Sim LoadMain(float seconds)
         {
             var sim = new Sim();
             sim.Load("Main");
@@ -31,7 +31,7 @@ namespace Tests
         public void CameraFrameFeedsAHungryPetAndClientSenderGreetsTheServer()
         {
             Server.Start("--food", "Ano");
-            using var sim = Main(30.5f);
+            using var sim = LoadMain(30.5f);
             Assert.Equal(90f, FoodManager.instance.GetCurrentHunger());
 
             // Hold Space: circular menu; D D: Pet; Space: its sub-menu, CameraPanel first; Space: the panel.
@@ -60,7 +60,7 @@ namespace Tests
         public void FoodForAFullPetIsRefusedAndAnyFoodStartsTheHourLongWait()
         {
             Server.Start("--food", "Ano");
-            using var sim = Main(0.5f);
+            using var sim = LoadMain(0.5f);
             TryFood(sim);
             Assert.True(Server.Await(() => sim.Logged("NOFOOD"))); // FoodManager refuses: not hungry
             Assert.Equal((0, 1), (StatsManager.Instance.GetSuccessfulFeeds(), StatsManager.Instance.GetUnsuccessfulFeeds()));
@@ -83,7 +83,7 @@ namespace Tests
         public void NoFoodInThePictureSulksWithoutCountingOrWaiting()
         {
             Server.Start("--food", "Ne");
-            using var sim = Main(30.5f);
+            using var sim = LoadMain(30.5f);
             TryFood(sim);
             Assert.True(Server.Await(() => sim.Logged("Jídlo nebylo nalezeno.")));
             Assert.True(BehaviorHandler.Instance.noFood);

@@ -1,9 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Threading;
 using RobotServerStub;
 using TMPro;
 using UnityEngine;
@@ -12,40 +8,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The server stand-in in-process; the ports are shared, so a busy one is waited for.</summary>
-    static class Server
-    {
-        public static void Start(params string[] args)
-        {
-            var clock = Stopwatch.StartNew();
-            while (true)
-            {
-                try { RobotServer.StartAsync(args).GetAwaiter().GetResult(); return; }
-                catch (Exception e) when ((e is IOException || e is SocketException) && clock.Elapsed.TotalSeconds < 120) { Thread.Sleep(500); }
-            }
-        }
-
-        public static void Stop() => RobotServer.StopAsync().GetAwaiter().GetResult();
-
-        /// <summary>Steps frames a little slower than real time until done, so game time does not run ahead of the replies.</summary>
-        public static bool Await(Func<bool> done, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                Thread.Sleep(20);
-                Engine.Step(1f / 60);
-            }
-            return true;
-        }
-    }
-
     public class DeviceApiTests : IDisposable
     {
         public void Dispose() => Server.Stop();
 
-        static Sim Main()
+        static Sim LoadMain()
         {
             var sim = new Sim();
             sim.Load("Main");
@@ -66,7 +33,7 @@ namespace Tests
         public void LowBatteryOpensItsPanelWithThePercentage()
         {
             Server.Start("--battery", "42");
-            using var sim = Main();
+            using var sim = LoadMain();
             var menu = MenuManager.Instance;
             Assert.True(Server.Await(() => menu.lastKnownCapacity == 42f));
             sim.Run(5.1f);
@@ -80,7 +47,7 @@ namespace Tests
         public void BatteryPanelOpensWhenPluggedInAndRefreshAsksAtOnce()
         {
             Server.Start("--battery", "80");
-            using var sim = Main();
+            using var sim = LoadMain();
             var menu = MenuManager.Instance;
             var panel = menu.menuPanels[7];
             Assert.True(Server.Await(() => menu.lastKnownCapacity == 80f));
@@ -116,7 +83,7 @@ namespace Tests
         public void LedOptionsSetTheirColoursAndWifiOptionsScanAndPing()
         {
             Server.Start();
-            using var sim = Main();
+            using var sim = LoadMain();
             OpenDevicePanel(sim, KeyCode.D, 1); // LedPanel
             foreach (var rgb in new[] { new[] { 255, 0, 0 }, new[] { 0, 255, 0 }, new[] { 0, 0, 255 }, new[] { 0, 0, 0 } })
             {
@@ -139,7 +106,7 @@ namespace Tests
         public void WifiConnectRefusesAnEmptyOrUnknownNetwork()
         {
             Server.Start();
-            using var sim = Main();
+            using var sim = LoadMain();
             var api = ApiService.Instance;
             api.PostWifiConnect("", "heslo");
             Assert.True(sim.Logged("Error: SSID cannot be empty for Wi-Fi connect."));
@@ -154,7 +121,7 @@ namespace Tests
         [Fact]
         public void WithTheServerDownEachCallLogsItsErrorAndTheSceneRunsOn()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             var api = ApiService.Instance;
             api.SetLedRed();
             api.GetWifiScan();

@@ -1,7 +1,4 @@
 using System;
-using System.IO;
-using System.Net.Sockets;
-using System.Threading;
 using RobotServerStub;
 using TMPro;
 using UnityEngine;
@@ -12,7 +9,7 @@ namespace Tests
 {
     public class MenuTests
     {
-        static Sim Main(Action<Sim> prefs = null)
+        static Sim LoadMain(Action<Sim> prefs = null)
         {
             var sim = new Sim(prefs).Load("Main");
             sim.Run(0.5f);
@@ -26,7 +23,7 @@ namespace Tests
         [Fact]
         public void HoldingSpaceOpensTheCircularMenuWhoseEntryOpensItsPanel()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             var circle = sim.Get<CircularMenu>();
             sim.Hold(KeyCode.Space, 0.6f);
             Assert.False(circle.gameObject.activeSelf);
@@ -56,7 +53,7 @@ namespace Tests
         [Fact]
         public void TheCircularMenuWrapsAroundInTheMenuAndTheSubMenu()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             var circle = sim.Get<CircularMenu>();
             sim.Hold(KeyCode.Space, 1.1f);
             sim.Tap(KeyCode.A);
@@ -76,7 +73,7 @@ namespace Tests
         [Fact]
         public void APanelIsFoundByItsExactNameThenIgnoringCaseThenIgnoringSpaces()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             var menu = MenuManager.Instance;
             menu.ShowPanelByName("StatsPanel");
             Assert.True(Panel(sim, "StatsPanel").activeSelf);
@@ -93,7 +90,7 @@ namespace Tests
         [Fact]
         public void PanelSelectionWrapsStopsOnALockedOptionFlipsAToggleAndCloses()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             MenuManager.Instance.ShowPanelByName("SleepTimePanel");
             Assert.Equal("TimeSelected", Look(sim, "SleepTimePanel", "EditSleepStart"));
             sim.Tap(KeyCode.W);
@@ -130,32 +127,26 @@ namespace Tests
         [Fact]
         public void TheStatsPanelShowsTheCountersAndTheBattery()
         {
-            var own = false;   // the ports are shared: if another run's server holds them, its answer is used
-            for (var tries = 0; !own && tries < 5; tries++)
-            {
-                try { RobotServer.StartAsync(new[] { "--battery", "42" }).GetAwaiter().GetResult(); own = true; }
-                catch (Exception e) when (e is IOException or SocketException) { Thread.Sleep(1000); }
-            }
+            Server.Start("--battery", "42");
             try
             {
-                using var sim = Main(_ => { PlayerPrefs.SetInt("Stat_Talks", 4); PlayerPrefs.SetInt("Stat_SuccessfulFeeds", 2); });
+                using var sim = LoadMain(_ => { PlayerPrefs.SetInt("Stat_Talks", 4); PlayerPrefs.SetInt("Stat_SuccessfulFeeds", 2); });
                 FoodManager.instance.IncreaseHungerAmount(10);   // full: a refused feed
                 Assert.True(sim.RunUntil(() => sim.Logged("Baterie aktualizována")));
-                float capacity = MenuManager.Instance.lastKnownCapacity;
-                Assert.True(!own || capacity == 42f);
+                Assert.Equal(42f, MenuManager.Instance.lastKnownCapacity);
                 MenuManager.Instance.ShowPanelByName("StatsPanel");
                 Assert.Equal("Úspěšná krmení: 2", Text(sim, "StatsPanel", "InfoSuccessfulFeeds/Text"));
                 Assert.Equal("Promluveno: 4", Text(sim, "StatsPanel", "InfoTalks/Text"));
                 Assert.Equal("Neúspěšná krmení: 1", Text(sim, "StatsPanel", "InfoUnsuccessfulFeeds/Text"));
-                Assert.Equal($"Baterie: {capacity:F1}%", Text(sim, "StatsPanel", "InfoBattery/Text"));
+                Assert.Equal("Baterie: 42.0%", Text(sim, "StatsPanel", "InfoBattery/Text"));
             }
-            finally { if (own) RobotServer.StopAsync().GetAwaiter().GetResult(); }
+            finally { Server.Stop(); }
         }
 
         [Fact]
         public void TheAchievementsPanelClaimsAReachedRewardAndRefusesAnother()
         {
-            using var sim = Main(_ => PlayerPrefs.SetInt("Feeds_Current", 2));
+            using var sim = LoadMain(_ => PlayerPrefs.SetInt("Feeds_Current", 2));
             MenuManager.Instance.ShowPanelByName("AchievementsPanel");
             Assert.Equal("Krmení: 2/2", Text(sim, "AchievementsPanel", "FeedsText"));
             sim.Tap(KeyCode.S);
@@ -169,7 +160,7 @@ namespace Tests
         [Fact]
         public void TheSongPanelPlaysPausesRestartsStopsAndKeepsItsVolume()
         {
-            using var sim = Main();
+            using var sim = LoadMain();
             MenuManager.Instance.ShowPanelByName("SongPanel");
             var audio = sim.Get<SongPanel>().GetComponent<AudioSource>();
             sim.Tap(KeyCode.Space);                   // PlayStop
@@ -203,7 +194,7 @@ namespace Tests
         public void TheSleepTimePanelEditsAndSavesTheWindowAndThePetFallsAsleep()
         {
             int start = 0;
-            using var sim = Main(_ => start = SleepTimeTests.Window(60, 120));
+            using var sim = LoadMain(_ => start = SleepTimeTests.Window(60, 120));
             Assert.True(BehaviorHandler.Instance.isIdle);
             MenuManager.Instance.ShowPanelByName("SleepTimePanel");
             sim.Tap(KeyCode.Space);                   // EditSleepStart
@@ -226,7 +217,7 @@ namespace Tests
         [Fact]
         public void ResetClearsThePrefsAndTheCountersAndReloadsMain()
         {
-            using var sim = Main(_ => { PlayerPrefs.SetInt("Stat_Talks", 4); PlayerPrefs.SetInt("Feeds_Current", 1); PlayerPrefs.SetInt("WakeUpHour", 7); });
+            using var sim = LoadMain(_ => { PlayerPrefs.SetInt("Stat_Talks", 4); PlayerPrefs.SetInt("Feeds_Current", 1); PlayerPrefs.SetInt("WakeUpHour", 7); });
             MenuManager.Instance.ShowPanelByName("SettingsPanel");
             var oldMenu = MenuManager.Instance;
             sim.Tap(KeyCode.Space);                   // ResetApplication

@@ -17,7 +17,7 @@ namespace Tests
         static float Shape(Sim sim, int i) => sim.Get<SkinnedMeshRenderer>("Face").GetBlendShapeWeight(i);
 
         // The sleep window is set around the wall clock before loading, so the mood at start is known.
-        static Sim Main(bool asleep, Action<Sim> before = null)
+        static Sim LoadMain(bool asleep, Action<Sim> before = null)
         {
             int h = DateTime.Now.Hour;
             var sim = new Sim(_ =>
@@ -47,7 +47,7 @@ namespace Tests
         [Fact]
         public void AwakePetIdlesWithHeadEyesBreathingAndBlinks()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             Assert.True(sim.Logged("Wake time active"));
             Assert.True(Pet.isIdle && Idle.All(b => b.enabled));
             var head = Pet.headMovementScript.headTransform;
@@ -69,7 +69,7 @@ namespace Tests
         [Fact]
         public void FeedingAHungryPetEatsTheCookieBiteByBiteThenIdles()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             sim.Run(30.5f); // one hunger interval: 90
             Feed();
             var eye = Pet.eyeMovementScript.leftEyeTransform;
@@ -98,7 +98,7 @@ namespace Tests
         [Fact]
         public void FeedingAFullPetSulksWithItsFaceThenIdles()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             Feed();
             sim.Run(2.6f);
             Assert.True(Pet.noFood && Pet.noFoodScript.enabled && !Pet.headMovementScript.enabled);
@@ -112,7 +112,7 @@ namespace Tests
         [Fact]
         public void FeedingCountsOnlyAtNinetyOrLessAndNeverGoesAboveHundred()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             var food = FoodManager.instance;
             Feed(); // full: refused
             Assert.Equal(100f, food.GetCurrentHunger());
@@ -135,7 +135,7 @@ namespace Tests
         [Fact]
         public void InTheSleepWindowThePetSleepsWithClosedEyesAndMovingMouth()
         {
-            using var sim = Main(asleep: true);
+            using var sim = LoadMain(asleep: true);
             Assert.True(sim.Logged("Sleep time active"));
             float mouth = 0, headTurn = 0;
             Until(sim, () => false, 4f, () =>
@@ -156,7 +156,7 @@ namespace Tests
         [Fact]
         public void WhileTheVoiceReplyIsAwaitedThePetThinks()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             Think();
             sim.Run(2f);
             Assert.True(Pet.thinkingAnimationScript.enabled && Idle.All(b => !b.enabled));
@@ -168,7 +168,7 @@ namespace Tests
         [Fact]
         public void BetweenMoodsThePoseResetsToDefaultBeforeIdleResumes()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             sim.Run(3f); // idle has moved head and eyes
             Think();
             sim.Run(2f);
@@ -184,7 +184,7 @@ namespace Tests
         [Fact]
         public void HungerFallsEachIntervalOnTheBarAndAsksForFoodBelowHalf()
         {
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             MenuManager.Instance.ShowPanelByName("HungerPanel"); // as the sub-menu item opens it
             var bar = sim.Get<UnityEngine.UI.Slider>("HungerBar");
             var ask = sim.Get<TMPro.TMP_Text>("ShowFood").gameObject;
@@ -201,7 +201,7 @@ namespace Tests
         {
             foreach (bool canDie in new[] { true, false })
             {
-                using var sim = Main(asleep: false, s => { var f = s.Get<FoodManager>(); f.decreaseAmount = 30f; f.decreaseInterval = 1f; f.canDie = canDie; });
+                using var sim = LoadMain(asleep: false, s => { var f = s.Get<FoodManager>(); f.decreaseAmount = 30f; f.decreaseInterval = 1f; f.canDie = canDie; });
                 sim.Run(4f); // 100, 70, 40, 10, then 0 rather than -20
                 Assert.Equal(0f, FoodManager.instance.GetCurrentHunger());
                 sim.Run(3f);
@@ -221,7 +221,7 @@ namespace Tests
         public void ClockShowsHoursAndMinutesAndTheDateIsCzech()
         {
             var before = DateTime.Now;
-            using var sim = Main(asleep: false);
+            using var sim = LoadMain(asleep: false);
             var after = DateTime.Now;
             string[] days = { "Neděle", "Pondělí", "Úterý", "Středa", "Čtvrtek", "Pátek", "Sobota" };
             Assert.Contains(sim.Get<TMPro.TMP_Text>("Clock").text, new[] { before.ToString("HH:mm"), after.ToString("HH:mm") });

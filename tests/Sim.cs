@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
 using System.Linq;
 using System.Threading;
 using PlayerHost;
+using RobotServerStub;
 using UnityEngine;
 using Xunit;
 
@@ -81,6 +83,35 @@ namespace Tests
             Application.logMessageReceived -= OnLog;
             Engine.Reset();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>The server stand-in in-process; the ports are shared, so a busy one is waited for.</summary>
+    static class Server
+    {
+        public static void Start(params string[] args)
+        {
+            var clock = Stopwatch.StartNew();
+            while (true)
+            {
+                try { RobotServer.StartAsync(args).GetAwaiter().GetResult(); return; }
+                catch (Exception e) when ((e is IOException || e is SocketException) && clock.Elapsed.TotalSeconds < 120) { Thread.Sleep(500); }
+            }
+        }
+
+        public static void Stop() => RobotServer.StopAsync().GetAwaiter().GetResult();
+
+        /// <summary>Steps frames a little slower than real time until done, so game time does not run ahead of the replies.</summary>
+        public static bool Await(Func<bool> done, double seconds = 10)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > seconds) return false;
+                Thread.Sleep(20);
+                Engine.Step(1f / 60);
+            }
+            return true;
         }
     }
 }

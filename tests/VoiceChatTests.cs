@@ -1,9 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
-using System.Threading.Tasks;
 using PlayerHost;
 using RobotServerStub;
 using TMPro;
@@ -38,14 +35,6 @@ namespace Tests
             File.WriteAllBytes(Microphone.sourceFile, wav);
         }
 
-        // The ports are shared: wait while another run holds them.
-        static async Task StartServer()
-        {
-            for (var clock = Stopwatch.StartNew(); ; await Task.Delay(500))
-                try { await RobotServer.StartAsync(new string[0]); return; }
-                catch (Exception e) when ((e is IOException || e is SocketException) && clock.Elapsed.TotalSeconds < 120) { }
-        }
-
         static float Peak(AudioClip clip)
         {
             var data = new float[clip.samples * clip.channels];
@@ -54,11 +43,11 @@ namespace Tests
         }
 
         [Fact]
-        public async Task SpeechIsRecordedUploadedAndTheReplySpokenAndCounted()
+        public void SpeechIsRecordedUploadedAndTheReplySpokenAndCounted()
         {
             using var sim = new Sim(s => PlayerPrefs.SetInt("GlobalVoiceVolume", 0));
             Mic(sim, Wav(1f, 2f, 4f));
-            await StartServer();
+            Server.Start();
             try
             {
                 sim.Load("Main");
@@ -104,7 +93,7 @@ namespace Tests
                 Assert.True(stats.isActiveAndEnabled);
                 Assert.Equal("Promluveno: 1", stats.transform.Find("InfoTalks").GetComponentInChildren<TMP_Text>().text);
             }
-            finally { await RobotServer.StopAsync(); }
+            finally { Server.Stop(); }
         }
 
         [Fact]
