@@ -42,16 +42,6 @@ namespace UnityEngine
             return true;
         }
 
-        public bool SetData(float[] data, int offsetSamples)
-        {
-            if (channels <= 0 || samples <= 0) { Debug.Log("AudioClip.SetData failed; AudioClip " + name + " contains no data"); return false; }
-            if (offsetSamples < 0 || offsetSamples >= samples) throw new ArgumentException("AudioClip.SetData failed; invalid offsetSamples");
-            if (data == null || data.Length == 0) throw new ArgumentException("AudioClip.SetData failed; invalid data");
-            long start = (long)offsetSamples * channels, count = Math.Min(data.Length / channels * channels, this.data.Length);
-            for (long i = 0; i < count; i++) this.data[(start + i) % this.data.Length] = data[i];
-            return true;
-        }
-
         static long Mod(long a, long n) => ((a % n) + n) % n;
 
         /// <summary>Decodes a WAV file (PCM or IEEE float); null when the bytes are not one.</summary>
@@ -174,7 +164,7 @@ namespace UnityEngine
             if (lengthSec <= 0) throw new ArgumentException($"Length of recording must be greater than zero seconds (was: {lengthSec} seconds)");
             if (lengthSec > 60 * 60) throw new ArgumentException($"Length of recording must be less than one hour (was: {lengthSec} seconds)");
             if (frequency <= 0) throw new ArgumentException($"Frequency of recording must be greater than zero (was: {frequency} Hz)");
-            End(deviceName);
+            if (Active(deviceName) is Recording old) Stop(old);
 
             var wav = AudioClip.FromWav(File.ReadAllBytes(sourceFile), Path.GetFileNameWithoutExtension(sourceFile));
             if (wav == null) Debug.LogError($"Microphone: {sourceFile} is not a WAV file; recording silence.");
@@ -245,14 +235,6 @@ namespace UnityEngine
         {
             var r = Active(deviceName);
             return r == null ? 0 : (int)(r.written % r.clip.samples);
-        }
-
-        public static bool IsRecording(string deviceName) => Active(deviceName) != null;
-
-        public static void End(string deviceName)
-        {
-            var r = Active(deviceName);
-            if (r != null) Stop(r);
         }
     }
 }

@@ -505,7 +505,6 @@ namespace UnityEngine
     {
         public static float time { get; internal set; }
         public static float deltaTime { get; internal set; } = 1f / 60f;
-        public static int frameCount => Engine.frame;
     }
 
     public enum KeyCode { None = 0, Return = 13, Space = 32, A = 97, D = 100, S = 115, W = 119 }

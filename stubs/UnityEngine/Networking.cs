@@ -89,14 +89,12 @@ namespace UnityEngine
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
         }
 
-        public static string ToJson(object obj) => ToJson(obj, false);
-
-        public static string ToJson(object obj, bool prettyPrint)
+        public static string ToJson(object obj)
         {
             if (obj == null) return "";
             if (obj is Object && !(obj is MonoBehaviour)) throw new ArgumentException("JsonUtility.ToJson does not support engine types.");
             var text = new StringWriter();
-            using (var writer = new JsonTextWriter(text) { Formatting = prettyPrint ? Formatting.Indented : Formatting.None, Indentation = 4 })
+            using (var writer = new JsonTextWriter(text))
                 JsonSerializer.Create(settings).Serialize(writer, obj);
             return text.ToString();
         }

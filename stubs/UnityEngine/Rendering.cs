@@ -95,7 +95,6 @@ namespace UnityEngine
         public IEnumerable<(string name, bool value)> BoolParameters =>
             parameters.Where(p => p.Value is bool).OrderBy(p => p.Key, System.StringComparer.Ordinal).Select(p => (p.Key, (bool)p.Value));
         public void SetTrigger(string name) => parameters[name] = true;
-        public void ResetTrigger(string name) => parameters.Remove(name);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new AnimatorStateInfo { stateName = entryState, normalizedTime = (Time.time - enabledAt) / entryStateLength };
     }
