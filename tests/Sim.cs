@@ -45,14 +45,17 @@ namespace Tests
         }
 
         /// <summary>Steps frames until the condition holds; network replies come in real time, so frames wait a little.</summary>
-        public bool RunUntil(Func<bool> done, float maxSeconds = 10f)
+        public bool RunUntil(Func<bool> done, float maxSeconds = 10f) => StepUntil(done, maxSeconds, 1);
+
+        /// <summary>Steps frames, pausing pauseMs of real time before each, until done or maxSeconds of real time.</summary>
+        internal static bool StepUntil(Func<bool> done, double maxSeconds, int pauseMs)
         {
             var clock = Stopwatch.StartNew();
             while (!done())
             {
                 if (clock.Elapsed.TotalSeconds > maxSeconds) return false;
+                Thread.Sleep(pauseMs);
                 Engine.Step(Frame);
-                Thread.Sleep(1);
             }
             return true;
         }
@@ -102,16 +105,6 @@ namespace Tests
         public static void Stop() => RobotServer.StopAsync().GetAwaiter().GetResult();
 
         /// <summary>Steps frames a little slower than real time until done, so game time does not run ahead of the replies.</summary>
-        public static bool Await(Func<bool> done, double seconds = 10)
-        {
-            var clock = Stopwatch.StartNew();
-            while (!done())
-            {
-                if (clock.Elapsed.TotalSeconds > seconds) return false;
-                Thread.Sleep(20);
-                Engine.Step(1f / 60);
-            }
-            return true;
-        }
+        public static bool Await(Func<bool> done, double seconds = 10) => Sim.StepUntil(done, seconds, 20);
     }
 }

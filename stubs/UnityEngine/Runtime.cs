@@ -87,14 +87,20 @@ namespace UnityEngine
         public static string root = Path.Combine(AppContext.BaseDirectory, "Resources");
         static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-        static IEnumerable<(string key, string file)> Files()
+        static string indexedRoot;
+        static List<(string key, string file)> index;
+
+        // The folder's files (keys without extension), read once per root.
+        static List<(string key, string file)> Files()
         {
-            if (!Directory.Exists(root)) yield break;
-            foreach (var f in Directory.GetFiles(root, "*", SearchOption.AllDirectories).OrderBy(f => f, StringComparer.Ordinal))
-            {
-                var rel = Path.GetRelativePath(root, f).Replace('\\', '/');
-                yield return (rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), f);
-            }
+            if (index != null && indexedRoot == root) return index;
+            indexedRoot = root;
+            index = !Directory.Exists(root) ? new List<(string, string)>() : Directory.GetFiles(root, "*", SearchOption.AllDirectories)
+                .OrderBy(f => f, StringComparer.Ordinal)
+                .Select(f => Path.GetRelativePath(root, f).Replace('\\', '/'))
+                .Select(rel => (rel.Substring(0, rel.Length - Path.GetExtension(rel).Length), Path.Combine(root, rel)))
+                .ToList();
+            return index;
         }
 
         static Object LoadFile(string file, Type type)
