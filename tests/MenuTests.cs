@@ -114,10 +114,14 @@ namespace Tests
             for (int i = 0; i < 3; i++) sim.Tap(KeyCode.S);
             sim.Tap(KeyCode.Space);
             Assert.True(toggle.GetToggleState());
+            sim.Tap(KeyCode.W);                       // away from it, it shows it is on
+            Assert.Equal("ToggleClicked", Look(sim, "SongPanel", "VolumeKeys"));
+            sim.Tap(KeyCode.S);
             sim.Tap(KeyCode.Space);
             Assert.False(toggle.GetToggleState());
             sim.Tap(KeyCode.W);                       // keys no longer set the volume
             Assert.Equal(0.5f, song.GetVolume(), 3);
+            Assert.Equal("ToggleDefault", Look(sim, "SongPanel", "VolumeKeys"));
             sim.Tap(KeyCode.S);
             sim.Tap(KeyCode.S);
             sim.Tap(KeyCode.Space);                   // Close

@@ -147,6 +147,33 @@ namespace Tests
             Assert.Equal(100f, Shape(sim, 1));
             Assert.InRange(mouth, 20f, 30f);
             Assert.InRange(headTurn, 2f, 8f);
+
+            // Woken while the sway tilts the head a little below zero: it turns back those few degrees, not a whole turn.
+            var head = Pet.sleepingAnimationScript.headTransform;
+            Assert.True(Until(sim, () => head.localEulerAngles.x > 180f, 10f));
+            Pet.sleepingAnimationScript.ToggleSleep();
+            headTurn = 0;
+            Until(sim, () => false, 1.2f, () => headTurn = Mathf.Max(headTurn, Quaternion.Angle(head.localRotation, Quaternion.identity)));
+            Assert.InRange(headTurn, 0.1f, 8f);
+            Assert.True(head.localRotation == Quaternion.identity);
+        }
+
+        [Fact]
+        public void ThinkingSwitchesOffSleepingAndEating()
+        {
+            using var sim = LoadMain(asleep: true);
+            sim.Run(1f);
+            Pet.isThinking = true; // as the inspector's Thinking toggle sets it
+            sim.Run(1f);
+            Assert.True(Pet.thinkingAnimationScript.enabled && !Pet.sleepingAnimationScript.enabled);
+            Pet.isThinking = false;
+            sim.Run(1f);
+            Pet.isEating = true;
+            sim.Run(0.5f);
+            Assert.True(Pet.cookieManagerScript.enabled);
+            Pet.isThinking = true;
+            sim.Run(1f);
+            Assert.True(Pet.thinkingAnimationScript.enabled && !Pet.cookieManagerScript.enabled && !Pet.eatingExpressionScript.enabled);
         }
 
         // WavUploader.UploadWavData starts the voice reply so; TextToSpeech ends it so once the reply plays.
@@ -197,6 +224,20 @@ namespace Tests
         }
 
         [Fact]
+        public void AHungerBarActiveAtLoadTakesItsValueOnceFoodManagerStarts()
+        {
+            using var sim = new Sim();
+            FoodManager.instance = null; // no FoodManager has started yet, as at the first scene load
+            var bar = new GameObject("HungerBar").AddComponent<UnityEngine.UI.Slider>();
+            bar.maxValue = 100f;
+            bar.gameObject.AddComponent<HungerBar>();
+            new GameObject("FoodManager").AddComponent<FoodManager>().showFoodObject = new GameObject("ShowFood");
+            sim.Run(0.1f);
+            Assert.False(sim.Logged("Exception"));
+            Assert.Equal(100f, bar.value);
+        }
+
+        [Fact]
         public void HungerStopsAtZeroWhereThePetDiesOnlyIfItCan()
         {
             foreach (bool canDie in new[] { true, false })
@@ -208,7 +249,14 @@ namespace Tests
                 Assert.Equal(0f, FoodManager.instance.GetCurrentHunger());
                 Assert.Equal(canDie ? 1 : 0, sim.Count("DEAD"));
                 Assert.Equal(canDie, sim.Get<MenuPanel>("DeathScreenPanel").gameObject.activeSelf);
-                if (!canDie) continue;
+                if (!canDie)
+                {
+                    Feed(); // fed at zero, hunger falls again
+                    Assert.Equal(10f, FoodManager.instance.GetCurrentHunger());
+                    sim.Run(1.5f);
+                    Assert.Equal(0f, FoodManager.instance.GetCurrentHunger());
+                    continue;
+                }
                 MenuManager.Instance.ResetApplication(); // the death screen's option: a new pet, fed once
                 sim.Run(0.5f);
                 Feed();

@@ -71,9 +71,9 @@ namespace Tests
                 Assert.False(animator.GetBool("isListAnim"));
                 Assert.True(source.isPlaying && tts.isChatTalk);
                 Assert.Equal(0f, source.volume);
-                // The reply is the recording sent back: 16 kHz mono, from the microphone's start to the end of the silence.
+                // The reply is the recording sent back: 16 kHz mono, from the window the voice was heard in to the end of the silence.
                 Assert.Equal((1, 16000), (source.clip.channels, source.clip.frequency));
-                Assert.InRange(source.clip.length, 3.9f, 4.4f);
+                Assert.InRange(source.clip.length, 3.05f, 3.2f);
                 Assert.InRange(Peak(source.clip), 0.5f, 1f);
                 Assert.Equal(1, StatsManager.Instance.GetTalks());
                 Assert.Equal("1/2", AchievementManager.Instance.GetAnswersData().GetDisplayText());
@@ -92,6 +92,28 @@ namespace Tests
                 var stats = sim.Get<StatsPanelUI>();
                 Assert.True(stats.isActiveAndEnabled);
                 Assert.Equal("Promluveno: 1", stats.transform.Find("InfoTalks").GetComponentInChildren<TMP_Text>().text);
+            }
+            finally { Server.Stop(); }
+        }
+
+        [Fact]
+        public void SpeechAcrossTheEndOfTheMicrophoneLoopIsSentWholeAndHeardOnce()
+        {
+            using var sim = new Sim();
+            Mic(sim, Wav(9f, 2f, 4f)); // the 10 s looping clip wraps in the middle of the tone
+            Server.Start();
+            try
+            {
+                sim.Load("Main");
+                var source = sim.Get<TextToSpeech>().GetComponent<AudioSource>();
+                sim.Run(11.5f);
+                Assert.True(Server.Await(() => source.isPlaying));
+                Assert.InRange(source.clip.length, 3.05f, 3.2f);
+                var start = new float[1600];
+                source.clip.GetData(start, 0);
+                Assert.InRange(start.Max(Math.Abs), 0.5f, 1f);
+                sim.Run(9f); // past the next wrap, where the tone's old samples still lie in the clip
+                Assert.Equal(1, sim.Count("Voice detected"));
             }
             finally { Server.Stop(); }
         }
@@ -136,6 +158,9 @@ namespace Tests
             sim.Run(0.1f);
             Assert.False(tts.isChatTalk);
             Assert.True(sim.Count("Audio Level") > levels);
+            sim.Run(0.5f); // the pet stops thinking and idles again
+            var pet = BehaviorHandler.Instance;
+            Assert.True(!pet.isThinking && !pet.thinkingAnimationScript.enabled && pet.isIdle && pet.headMovementScript.enabled);
             Assert.Equal(0, StatsManager.Instance.GetTalks());
             Assert.False(sim.Get<AudioSource>("Voice").isPlaying);
         }

@@ -26,6 +26,7 @@ public class WavUploader : MonoBehaviour
             if (www.result == UnityEngine.Networking.UnityWebRequest.Result.ConnectionError || www.result == UnityEngine.Networking.UnityWebRequest.Result.ProtocolError)
             {
                 Debug.LogError("Chyba při odesílání na server: " + www.error);
+                BehaviorHandler.Instance.isThinking = false; // Bez odpovědi se přestane přemýšlet
             }
             else
             {

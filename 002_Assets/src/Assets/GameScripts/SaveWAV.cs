@@ -20,6 +20,7 @@ public class SaveWAV : MonoBehaviour
     public Animator animator;  // Pro ovládání animací
 
     private bool isRecording = false;
+    private int recordingStartPosition = 0; // Pozice v klipu, kde začal hlas
     private float silenceTimer = 0f;
     private int sampleWindow = 1024; // Pro výpočet RMS
 
@@ -64,6 +65,7 @@ public class SaveWAV : MonoBehaviour
     IEnumerator StartRecording()
     {
         isRecording = true;
+        recordingStartPosition = (Microphone.GetPosition(null) - sampleWindow + microphoneClip.samples) % microphoneClip.samples; // Okno, ve kterém byl hlas zachycen
         Log("Voice detected. Starting recording...");
         if (BehaviorHandler.Instance.isIdle != true)
         {
@@ -105,10 +107,10 @@ public class SaveWAV : MonoBehaviour
     {
         // Získání pozice mikrofonu a ukázek
         int micPosition = Microphone.GetPosition(null);
-        int length = micPosition >= 0 ? micPosition : microphoneClip.samples;
+        int length = (micPosition - recordingStartPosition + microphoneClip.samples) % microphoneClip.samples; // Od začátku hlasu, i přes konec smyčky klipu
 
         float[] samples = new float[length];
-        microphoneClip.GetData(samples, 0);
+        microphoneClip.GetData(samples, recordingStartPosition);
 
         Log("Recording captured. Preparing WAV...");
 
@@ -128,7 +130,7 @@ public class SaveWAV : MonoBehaviour
     {
         float[] data = new float[sampleWindow];
         int micPosition = Microphone.GetPosition(null) - sampleWindow;
-        if (micPosition < 0) micPosition = 0;
+        if (micPosition < 0) micPosition += microphoneClip.samples; // Po přetočení smyčky čteme konec klipu
 
         microphoneClip.GetData(data, micPosition);
         float sum = 0f;

@@ -55,8 +55,10 @@ public class FoodManager : MonoBehaviour
             BehaviorHandler.Instance.isEating = true;
             StatsManager.Instance.IncrementSuccessfulFeeds();
             AchievementManager.Instance.IncrementFeeds();
+            bool decreaseEnded = currentHunger <= 0; // The decrease coroutine stops at zero
             currentHunger += amount;
             currentHunger = Mathf.Clamp(currentHunger, 0, maxHunger); // Ensure it doesn't exceed max
+            if (decreaseEnded) StartCoroutine(DecreaseHunger()); // Start it again
         }
         else
         {

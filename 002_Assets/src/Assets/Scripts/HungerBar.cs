@@ -7,6 +7,7 @@ public class HungerBar : MonoBehaviour
     void OnEnable()
     {
         hungerSlider = GetComponent<Slider>();
+        if (FoodManager.instance == null) return; // FoodManager has not started yet; Update sets the value
         var hunger = FoodManager.instance.GetCurrentHunger();
         Debug.Log("sliderBAr"+hunger);
         hungerSlider.value = FoodManager.instance.GetCurrentHunger();

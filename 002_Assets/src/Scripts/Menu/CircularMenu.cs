@@ -730,6 +730,9 @@ public class CircularMenu : MonoBehaviour
 
     void CloseSubMenu()
     {
+        // V hlavním menu zůstává aktuální výběr
+        if (!isSubMenuActive) lastMainMenuSelectedIndex = selectedIndex;
+
         // Explicitně nastavit příznak, že podmenu není aktivní
         isSubMenuActive = false;
 

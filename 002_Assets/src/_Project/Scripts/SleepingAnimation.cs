@@ -148,13 +148,12 @@ public class SleepingAnimation : MonoBehaviour
     IEnumerator HeadResetCoroutine()
     {
         float elapsedTime = 0f;
-        Vector3 startRotation = headTransform.localRotation.eulerAngles;
+        Quaternion startRotation = headTransform.localRotation;
 
         while (elapsedTime < blinkTransitionSpeed)
         {
             elapsedTime += Time.deltaTime;
-            Vector3 currentRotation = Vector3.Lerp(startRotation, initialHeadRotation, elapsedTime / blinkTransitionSpeed);
-            headTransform.localRotation = Quaternion.Euler(currentRotation);
+            headTransform.localRotation = Quaternion.Slerp(startRotation, Quaternion.Euler(initialHeadRotation), elapsedTime / blinkTransitionSpeed);
             yield return null;
         }
 

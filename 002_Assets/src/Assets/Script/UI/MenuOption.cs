@@ -145,7 +145,7 @@ public class MenuOption : MonoBehaviour
             case TextureSetType.Toggle:
                 if (drawState == MenuOptionState.Click) textureToUse = toggleClickTexture;
                 else if (drawState == MenuOptionState.Selected) textureToUse = toggleSelectedTexture;
-                else textureToUse = toggleDefaultTexture;
+                else textureToUse = isToggleOn ? toggleClickTexture : toggleDefaultTexture; // Zapnutý přepínač se ukazuje jako aktivní
                 break;
         }
 

@@ -226,9 +226,14 @@ public class BehaviorHandler : MonoBehaviour
             isSleeping = false;
             previousSleepingState = false;
 
+            // Their previous states are cleared too, so Update won't switch these off: do it here
+            if (cookieManagerScript != null) cookieManagerScript.enabled = false;
+            if (eatingExpressionScript != null) eatingExpressionScript.enabled = false;
+            if (sleepingAnimationScript != null) sleepingAnimationScript.enabled = false;
+
             yield return StartCoroutine(IdleCoroutine(isIdle));
 
-            if (thinkingAnimationScript != null)
+            if (isThinking && thinkingAnimationScript != null) // Still thinking after the reset (a failed upload may have ended it)
             {
                 thinkingAnimationScript.enabled = true;
             }
