@@ -16,7 +16,7 @@ public class TimeSleepManager : MonoBehaviour
     {
         MenuManager.Instance.menuPanels[0].gameObject.SetActive(true);
 
-        InitializeMethod();
+        Initialize();
 
         MenuManager.Instance.menuPanels[0].gameObject.SetActive(false);
     }
@@ -24,7 +24,7 @@ public class TimeSleepManager : MonoBehaviour
     private void Update() { }
 
 
-    private void InitializeMethod()
+    private void Initialize()
     {
         digitalClock = GetComponent<DigitalClock>();
         if (startSleepTime == null)

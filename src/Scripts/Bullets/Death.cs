@@ -4,15 +4,15 @@ public class Death : MonoBehaviour
 {
     public void Die()
     {
-        string healthEffectPath = "prefabs/Explosion";
-        GameObject healthEffectPrefab = Resources.Load<GameObject>(healthEffectPath);
-        if (healthEffectPrefab == null)
+        string explosionPath = "prefabs/Explosion";
+        GameObject explosionPrefab = Resources.Load<GameObject>(explosionPath);
+        if (explosionPrefab == null)
         {
-            Debug.LogError("Explosion prefab not found at path: " + healthEffectPath);
+            Debug.LogError("Explosion prefab not found at path: " + explosionPath);
             return;
         }
         PlayDeathSound();
-        Instantiate(healthEffectPrefab, transform.position, Quaternion.identity);
+        Instantiate(explosionPrefab, transform.position, Quaternion.identity);
         Destroy(gameObject);
     }
 

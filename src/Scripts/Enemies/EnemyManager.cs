@@ -8,12 +8,12 @@ public class EnemyManager : MonoBehaviour
     public float shootingInterval = 2f;  // Time interval for shooting
     private float shootingTimer;         // Timer to track shooting
     private CreateBullet bulletCreator;
-    private AudioSource audioSource2;
+    private AudioSource audioSource;
 
 
     void Start()
     {
-        audioSource2 = GetComponent<AudioSource>();
+        audioSource = GetComponent<AudioSource>();
         shootingTimer = shootingInterval;  // Initialize shooting timer
         bulletCreator = gameObject.AddComponent<CreateBullet>();
     }
@@ -68,7 +68,7 @@ public class EnemyManager : MonoBehaviour
     {
         if (transform.childCount > 0)
         {
-            audioSource2.Play();
+            audioSource.Play();
             Debug.Log("SHOOT");
             // Select a random enemy among the children
             Transform shootingEnemy = transform.GetChild(Random.Range(0, transform.childCount));

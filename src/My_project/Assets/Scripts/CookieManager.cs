@@ -45,9 +45,9 @@ public class CookieManager : MonoBehaviour
     {
         if (cookiePrefab && spawnPoint)
         {
-            Vector3 cookieTransform = new Vector3(0, 0.02f, 0);
+            Vector3 cookiePosition = new Vector3(0, 0.02f, 0);
             GameObject cookieParent = new GameObject("CookieParent");
-            cookieParent.transform.position = cookieTransform;
+            cookieParent.transform.position = cookiePosition;
             cookieParent.transform.rotation = spawnPoint.rotation;
 
             currentCookie = Instantiate(cookiePrefab, Vector3.zero, Quaternion.identity, cookieParent.transform);
