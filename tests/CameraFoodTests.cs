@@ -44,11 +44,14 @@ namespace Tests
             var camera = sim.Get<UdpCamFixed>();
             Assert.True(camera.isActiveAndEnabled);
             Assert.True(Server.Await(() => sim.Logged("MJPEG decode success: True")));
-            Assert.Equal(64, camera.GetComponent<RawImage>().texture.width);
+            var frame = camera.GetComponent<RawImage>().texture;
+            Assert.Equal(64, frame.width);
 
             sim.Tap(KeyCode.Space);
             Assert.True(File.Exists(Path.Combine(Application.dataPath, "Images", "screenshot.png")));
             Assert.False(camera.isActiveAndEnabled); // the panel closes
+            sim.Run(0.1f);
+            Assert.False(frame); // and lets its frame texture go; the next opening makes a new one
             Assert.True(Server.Await(() => sim.Logged("Poslání jídla")));
             Assert.Equal(100f, FoodManager.instance.GetCurrentHunger());
             Assert.True(BehaviorHandler.Instance.isEating);

@@ -127,6 +127,7 @@ namespace Tests
             api.GetWifiScan();
             Assert.True(Server.Await(() => sim.Logged("Error on GET http://localhost:8080/wifi/scan") &&
                                            sim.Logged("GetBatteryStatus: Received null or empty response from server.")));
+            Assert.True(sim.Logged("Could not parse Wi-Fi scan response or no networks found.")); // the empty body reaches the scan's fallback
             Assert.True(Server.Await(() => sim.Logged("Error on POST http://localhost:8080/led/fill: Cannot connect to destination host")));
             Assert.True(sim.Logged("Nepodařilo se připojit k serveru.")); // ClientSender
             int failed = sim.Count("GetBatteryStatus: Received null or empty response");

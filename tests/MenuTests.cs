@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using RobotServerStub;
 using TMPro;
 using UnityEngine;
@@ -68,6 +69,42 @@ namespace Tests
             Assert.Equal("SleepTimePanel", circle.subMenuTitleText.text);
             sim.Tap(KeyCode.D);
             Assert.Equal("CameraPanel", circle.subMenuTitleText.text);
+        }
+
+        [Fact]
+        public void AMainEntryWithNoIconsInItsFolderKeepsTheMainMenuAndTheFolderCheckFindsTheFolders()
+        {
+            // Resources under the project's Assets folder, as in Unity, with one more main icon whose folder holds none.
+            string shared = Resources.root;
+            try
+            {
+                using var sim = new Sim();
+                Resources.root = Path.Combine(Application.dataPath, "Resources");
+                foreach (var file in Directory.GetFiles(shared, "*", SearchOption.AllDirectories))
+                {
+                    string copy = Path.Combine(Resources.root, Path.GetRelativePath(shared, file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy);
+                }
+                File.Copy(Path.Combine(shared, "UI_Loader/MenuIcons/_MainMenuIcons/Pet.png"), Path.Combine(Resources.root, "UI_Loader/MenuIcons/_MainMenuIcons/Empty.png"));
+                Directory.CreateDirectory(Path.Combine(Resources.root, "UI_Loader/MenuIcons/Empty"));
+                sim.Load("Main");
+                sim.Run(0.5f);
+
+                var circle = sim.Get<CircularMenu>();
+                sim.Hold(KeyCode.Space, 1.1f);
+                sim.Tap(KeyCode.D);
+                Assert.Equal("Empty", circle.menuTitleText.text);
+                sim.Tap(KeyCode.Space);
+                Assert.False(circle.subMenuContainer.activeSelf || circle.subMenuTitleContainer.gameObject.activeSelf);
+                Assert.True(circle.menuTitleContainer.gameObject.activeSelf);
+                sim.Tap(KeyCode.D);
+                Assert.Equal("Music", circle.menuTitleText.text);
+
+                circle.DebugDirectoryStructure();
+                Assert.True(sim.Logged("Nalezeno 6 hlavních složek"));
+            }
+            finally { Resources.root = shared; }
         }
 
         [Fact]

@@ -47,23 +47,32 @@ namespace Tests
         [Fact]
         public void AwakePetIdlesWithHeadEyesBreathingAndBlinks()
         {
-            using var sim = LoadMain(asleep: false);
+            using var sim = LoadMain(asleep: false, s => Engine.Step(1f / 3f)); // a slow first frame, as at startup
             Assert.True(sim.Logged("Wake time active"));
             Assert.True(Pet.isIdle && Idle.All(b => b.enabled));
             var head = Pet.headMovementScript.headTransform;
             float blink = 0, pupil = 0, headTurn = 0, rise = 0, y = Pet.transform.position.y;
+            bool halfShut = false;
             sim.Run(0.1f);
             Until(sim, () => false, 12f, () =>
             {
                 blink = Mathf.Max(blink, Shape(sim, 1));
+                halfShut |= Shape(sim, 1) > 10f && Shape(sim, 1) < 90f; // the eyes close over frames, not at once
                 pupil = Mathf.Max(pupil, sim.Get<SkinnedMeshRenderer>("LeftEye").GetBlendShapeWeight(0));
                 headTurn = Mathf.Max(headTurn, Quaternion.Angle(head.localRotation, Quaternion.identity));
                 rise = Mathf.Max(rise, Mathf.Abs(Pet.transform.position.y - y));
             });
             Assert.Equal(100f, blink, 1);
+            Assert.True(halfShut);
             Assert.Equal(60f, pupil, 1);
             Assert.InRange(headTurn, 0.5f, 5f);
             Assert.InRange(rise, 0.001f, 0.03f);
+
+            for (int i = 0; i < 40; i++) // at 4 frames a second a blink (one comes every 3-8 s) still sets numbers
+            {
+                Engine.Step(0.25f);
+                Assert.False(float.IsNaN(Shape(sim, 1)));
+            }
         }
 
         [Fact]
@@ -76,16 +85,22 @@ namespace Tests
             var textures = new List<string>();
             float mouth = 0, blink = 0, squint = 180;
             GameObject cookie = null;
+            Material material = null;
+            var fromHand = Vector3.one;
             Assert.True(Until(sim, () => cookie is not null && !cookie, 10f, () =>
             {
                 var mesh = Engine.All<MeshRenderer>().FirstOrDefault();
-                cookie ??= mesh?.transform.parent.gameObject;
+                if (cookie is null && mesh)
+                    (cookie, material, fromHand) = (mesh.transform.parent.gameObject, mesh.material, mesh.transform.parent.parent.position - Pet.cookieManagerScript.spawnPoint.position);
                 if (mesh && textures.LastOrDefault() != mesh.material.mainTexture.name) textures.Add(mesh.material.mainTexture.name);
                 mouth = Mathf.Max(mouth, Shape(sim, 0));
                 blink = Mathf.Max(blink, Shape(sim, 1));
                 squint = Mathf.Min(squint, Quaternion.Angle(eye.localRotation, Quaternion.Euler(10f, 0f, -8f)));
             }));
             Assert.Equal("Cookie(Clone)", cookie.name);
+            Assert.True((fromHand - new Vector3(0f, 0.02f, 0f)).magnitude < 0.001f); // held at the hand
+            Assert.False(material);                                                       // its material copy goes with it
+            Assert.Null(Pet.transform.Find("CookieParent"));                              // and so does its parent
             Assert.Equal(new[] { "Cookie0", "Cookie1", "Cookie2", "Cookie3" }, textures);
             Assert.Equal(100f, mouth, 1);
             Assert.Equal(100f, blink, 1);
@@ -172,8 +187,10 @@ namespace Tests
             sim.Run(0.5f);
             Assert.True(Pet.cookieManagerScript.enabled);
             Pet.isThinking = true;
-            sim.Run(1f);
+            sim.Run(3f);
             Assert.True(Pet.thinkingAnimationScript.enabled && !Pet.cookieManagerScript.enabled && !Pet.eatingExpressionScript.enabled);
+            Assert.Null(Pet.transform.Find("CookieParent")); // the cookie is put away, not eaten on while thinking
+            Assert.False(sim.Logged("Cookie is fully eaten!"));
         }
 
         // WavUploader.UploadWavData starts the voice reply so; TextToSpeech ends it so once the reply plays.
@@ -274,6 +291,12 @@ namespace Tests
             string[] days = { "Neděle", "Pondělí", "Úterý", "Středa", "Čtvrtek", "Pátek", "Sobota" };
             Assert.Contains(sim.Get<TMPro.TMP_Text>("Clock").text, new[] { before.ToString("HH:mm"), after.ToString("HH:mm") });
             Assert.Contains(sim.Get<TMPro.TMP_Text>("Date").text, new[] { before, after }.Select(d => $"{days[(int)d.DayOfWeek]}\n{d.Day}.{d.Month}.{d.Year}"));
+
+            // A ShowDay whose text was set in the inspector to a text on another object writes there.
+            var text = new GameObject("DayText").AddComponent<TMPro.TextMeshProUGUI>();
+            new GameObject("Day").AddComponent<ShowDay>().dateText = text;
+            sim.Run(0.1f);
+            Assert.Equal(sim.Get<TMPro.TMP_Text>("Date").text, text.text);
         }
     }
 }

@@ -64,6 +64,15 @@ namespace Tests
             Assert.InRange(player.position.x, -edge - 1f, -edge);
             sim.Hold(KeyCode.D, 5f);
             Assert.InRange(player.position.x, edge, edge + 1f);
+
+            // The on-screen buttons' calls move it as the keys do, until StopMoving.
+            var controller = player.GetComponent<PlayerController>();
+            float x = player.position.x;
+            controller.StartMovingLeft();
+            sim.Run(0.5f);
+            controller.StopMoving();
+            sim.Run(0.5f);
+            Assert.InRange(x - player.position.x, 29.99f, 31.01f); // 60 a second, for the half second it was asked
         }
 
         [Fact]

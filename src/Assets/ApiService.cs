@@ -353,6 +353,7 @@ public static class JsonHelper
 {
     public static T[] FromJsonArray<T>(string json)
     {
+        if (string.IsNullOrEmpty(json)) return null; // Prázdná odpověď (např. chyba spojení) není pole
         string newJson = "{ \"items\": " + json + "}";
         Wrapper<T> wrapper = JsonUtility.FromJson<Wrapper<T>>(newJson);
         return wrapper?.items;

@@ -9,7 +9,7 @@ public class ShowDay : MonoBehaviour
 
     void Start()
     {
-        dateText = GetComponent<TMP_Text>();
+        if (dateText == null) dateText = GetComponent<TMP_Text>(); // Přiřazený v Inspectoru má přednost
         // Získání aktuálního data
         DateTime today = DateTime.Now;
 

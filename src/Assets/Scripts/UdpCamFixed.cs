@@ -42,6 +42,7 @@ public class UdpCamFixed : MonoBehaviour
     void OnDisable()
     {
         StopReceiver();
+        Destroy(frameTexture); // OnEnable creates a new one
     }
 
     void Update()
@@ -56,10 +57,12 @@ public class UdpCamFixed : MonoBehaviour
     void LateUpdate()
     {
         // LoadImage decodes the received JPEG frame
-        if (latestFrameData != null)
+        byte[] frameData;
+        lock (frameLock) { frameData = latestFrameData; latestFrameData = null; }
+        if (frameData != null)
         {
-            bool ok = frameTexture.LoadImage(latestFrameData);
-            Debug.Log($"MJPEG decode success: {ok} | Bytes: {latestFrameData.Length}");
+            bool ok = frameTexture.LoadImage(frameData);
+            Debug.Log($"MJPEG decode success: {ok} | Bytes: {frameData.Length}");
 
             if (ok)
             {
@@ -70,8 +73,6 @@ public class UdpCamFixed : MonoBehaviour
             {
                 Debug.LogWarning("Failed to decode MJPEG frame.");
             }
-
-            latestFrameData = null;
         }
     }
 
@@ -163,6 +164,7 @@ public class UdpCamFixed : MonoBehaviour
 
         string filePath = Path.Combine(folderPath, "screenshot.png");
         File.WriteAllBytes(filePath, screenshot.EncodeToPNG());
+        Destroy(screenshot);
 
         Debug.Log("Screenshot saved to: " + filePath);
     }

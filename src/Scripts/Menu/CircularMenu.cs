@@ -80,7 +80,7 @@ public class CircularMenu : MonoBehaviour
             
         audioSource = GetComponent<AudioSource>();
         
-        Debug.Log("Hlavní cesta: " + mainIconsPath + ", existuje: " + Directory.Exists(mainIconsPath));
+        Debug.Log("Hlavní cesta: " + mainIconsPath + ", existuje: " + Directory.Exists(Path.Combine(Application.dataPath, "Resources", mainIconsPath)));
     }
     
     /// <summary>
@@ -716,6 +716,8 @@ public class CircularMenu : MonoBehaviour
             {
                 Debug.LogWarning("Podmenu neobsahuje žádné položky, nezobrazuji");
                 isSubMenuActive = false;
+                CloseSubMenu(); // Zpět na hlavní menu s jeho titulkem
+                return;
             }
 
             // Zobrazit titulek submenu
@@ -847,14 +849,15 @@ public class CircularMenu : MonoBehaviour
     {
         Debug.Log("=== KONTROLA ADRESÁŘOVÉ STRUKTURY ===");
         Debug.Log($"Hlavní cesta: {mainIconsPath}");
+        string iconsPath = Path.Combine(Application.dataPath, "Resources", mainIconsPath); // Cesta je relativní ke složce Resources
         
-        if (!Directory.Exists(mainIconsPath))
+        if (!Directory.Exists(iconsPath))
         {
             Debug.LogError("CHYBA: Hlavní cesta neexistuje!");
             return;
         }
 
-        string[] mainFolders = Directory.GetDirectories(mainIconsPath);
+        string[] mainFolders = Directory.GetDirectories(iconsPath);
         Debug.Log($"Nalezeno {mainFolders.Length} hlavních složek");
 
         foreach (string mainFolder in mainFolders)

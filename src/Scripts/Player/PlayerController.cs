@@ -82,12 +82,12 @@ public class PlayerController : MonoBehaviour
 
     void Update()
     {
-        if (Input.GetKey(KeyCode.A))
+        if (Input.GetKey(KeyCode.A) || movingLeft) // Keys or UI buttons (StartMovingLeft/Right)
         {
             MoveLeft();
             ChangeAnimation(moveLeftController);
         }
-        else if (Input.GetKey(KeyCode.D))
+        else if (Input.GetKey(KeyCode.D) || movingRight)
         {
             MoveRight();
             ChangeAnimation(moveRightController);

@@ -38,6 +38,7 @@ public class EyeAndBlinkController : MonoBehaviour
     private float randomPupilChangeTimer;
     private bool isBlinking = false;
     private bool constrictionDelayed = false; // Indikátor zpoždění zúžení panenek
+    private Coroutine pupilConstrictionCoroutine; // Běžící zúžení panenek, jen jedno naráz
 
     // Předem vypočítané hodnoty pro plynulost animace
     private float[] blinkValues;
@@ -82,6 +83,7 @@ public class EyeAndBlinkController : MonoBehaviour
     IEnumerator Blink()
     {
         isBlinking = true;
+        PrecomputeBlinkValues(); // Podle aktuální délky snímku, ne té při startu
 
         // Postupné zavírání očí
         for (int i = 0; i < blinkValues.Length; i++)
@@ -115,7 +117,8 @@ public class EyeAndBlinkController : MonoBehaviour
         // Pokud je zpoždění pro zúžení panenek a uplynulo zpoždění, začni zúžení
         if (constrictionDelayed && Time.time >= pupilConstrictionTimer)
         {
-            StartCoroutine(ApplySmoothAndEasedPupilConstriction());
+            if (pupilConstrictionCoroutine != null) StopCoroutine(pupilConstrictionCoroutine);
+            pupilConstrictionCoroutine = StartCoroutine(ApplySmoothAndEasedPupilConstriction());
             constrictionDelayed = false; // Reset indikátoru po aplikaci zúžení
         }
     }
@@ -167,7 +170,7 @@ public class EyeAndBlinkController : MonoBehaviour
 
     void PrecomputeBlinkValues()
     {
-        int numSteps = Mathf.CeilToInt(blinkDuration / Time.deltaTime);
+        int numSteps = Mathf.Max(2, Mathf.CeilToInt(blinkDuration / Time.deltaTime)); // Aspoň začátek a konec, jinak 0/0
         blinkValues = new float[numSteps];
 
         // Postupný vývoj hodnot pro blink
@@ -180,7 +183,7 @@ public class EyeAndBlinkController : MonoBehaviour
 
     void PrecomputePupilConstrictionValues()
     {
-        int numSteps = Mathf.CeilToInt(pupilConstrictionDelay / Time.deltaTime);
+        int numSteps = Mathf.Max(2, Mathf.CeilToInt(pupilConstrictionDelay / Time.deltaTime));
         pupilConstrictionValues = new float[numSteps];
 
         // Předem vypočítaná zúžení panenek pro plynulejší průběh

@@ -41,11 +41,27 @@ public class CookieManager : MonoBehaviour
         SpawnCookie();
     }
 
+    void OnDisable()
+    {
+        // A cookie is not eaten on while disabled (e.g. while thinking); OnEnable spawns a new one
+        StopAllCoroutines();
+        DestroyCookie();
+    }
+
+    // Destroys the cookie with its parent and the material copies that renderer.material made
+    private void DestroyCookie()
+    {
+        if (!currentCookie) return;
+        foreach (var renderer in cookieRenderers)
+            if (renderer) Destroy(renderer.material);
+        Destroy(currentCookie.transform.parent.gameObject);
+    }
+
     public void SpawnCookie()
     {
         if (cookiePrefab && spawnPoint)
         {
-            Vector3 cookiePosition = new Vector3(0, 0.02f, 0);
+            Vector3 cookiePosition = spawnPoint.position + new Vector3(0, 0.02f, 0);
             GameObject cookieParent = new GameObject("CookieParent");
             cookieParent.transform.position = cookiePosition;
             cookieParent.transform.rotation = spawnPoint.rotation;
@@ -99,7 +115,7 @@ public class CookieManager : MonoBehaviour
         else
         {
             Debug.Log("Cookie is fully eaten!");
-            Destroy(currentCookie); // Destroy cookie after fully eaten
+            DestroyCookie(); // Destroy cookie after fully eaten
             if (behaviorHandler != null)
             {
                 behaviorHandler.isEating = false;
@@ -142,7 +158,7 @@ public class CookieManager : MonoBehaviour
         else
         {
             Debug.Log("Cookie is fully eaten!");
-            Destroy(currentCookie); // Destroy cookie after fully eaten
+            DestroyCookie(); // Destroy cookie after fully eaten
             if (behaviorHandler != null)
             {
                 behaviorHandler.isEating = false;
