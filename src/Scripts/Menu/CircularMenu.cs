@@ -33,6 +33,7 @@ public class CircularMenu : MonoBehaviour
 
     [Header("Menu Resources")]
     public string mainIconsPath = "UI_Loader/MenuIcons";
+    private string MainIconsFolder => Path.Combine(Application.dataPath, "Resources", mainIconsPath); // Na disku: cesta je relativní ke složce Resources
     public string statesPath = "UI_Loader/States";
     public string textBackgroundPath = "UI_Loader/TextBackGround";
 
@@ -80,7 +81,7 @@ public class CircularMenu : MonoBehaviour
             
         audioSource = GetComponent<AudioSource>();
         
-        Debug.Log("Hlavní cesta: " + mainIconsPath + ", existuje: " + Directory.Exists(Path.Combine(Application.dataPath, "Resources", mainIconsPath)));
+        Debug.Log("Hlavní cesta: " + mainIconsPath + ", existuje: " + Directory.Exists(MainIconsFolder));
     }
     
     /// <summary>
@@ -849,15 +850,14 @@ public class CircularMenu : MonoBehaviour
     {
         Debug.Log("=== KONTROLA ADRESÁŘOVÉ STRUKTURY ===");
         Debug.Log($"Hlavní cesta: {mainIconsPath}");
-        string iconsPath = Path.Combine(Application.dataPath, "Resources", mainIconsPath); // Cesta je relativní ke složce Resources
         
-        if (!Directory.Exists(iconsPath))
+        if (!Directory.Exists(MainIconsFolder))
         {
             Debug.LogError("CHYBA: Hlavní cesta neexistuje!");
             return;
         }
 
-        string[] mainFolders = Directory.GetDirectories(iconsPath);
+        string[] mainFolders = Directory.GetDirectories(MainIconsFolder);
         Debug.Log($"Nalezeno {mainFolders.Length} hlavních složek");
 
         foreach (string mainFolder in mainFolders)
